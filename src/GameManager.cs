@@ -262,7 +262,8 @@ public class GameManager : MonoBehaviour
             levelCompletedPref.SetActive(false);
             ingameBall = 1;
             GameObject tempBall = (GameObject)Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
-            // The new ball starts not in play.
+            // The new ball is named "Ball" for doubleBall's Find, and starts not in play.
+            tempBall.name = "Ball";
             tempBall.GetComponent<BallScript>().ballInPlay = false;
 
             //TUTTE LE VARIABILI OBBLIGATORIE
@@ -367,7 +368,7 @@ public class GameManager : MonoBehaviour
         // level that follows.
         playLevel++;
         levelCompletedPref.SetActive(true);
-        GetComponent<SaveLoad>().money += 5; 
+        this.money += 5;
         GetComponent<SaveLoad>().nowLevel = this.playLevel;
         SaveGame();
         GetComponent<SaveLoad>().LoadGameData();
@@ -393,10 +394,16 @@ public class GameManager : MonoBehaviour
         {
             pressa.transform.position = new Vector3(0, 5.9f, 0);
             pressa.GetComponent<Pressa>().timer = Time.time + 120f;
+            //i vecchi mattoncini spariscono a fine frame: si trovano ancora e non si contano
+            GameObject[] oldBricks = GameObject.FindGameObjectsWithTag("brick");
+            foreach (GameObject item in oldBricks)
+            {
+                Destroy(item);
+            }
             GameObject level = (GameObject)Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
             level.transform.SetParent(pressa.transform, false);
             GameObject[] bricks = GameObject.FindGameObjectsWithTag("brick");
-            inGameBricks = bricks.Length;
+            inGameBricks = bricks.Length - oldBricks.Length;
         }
         else
         {
@@ -429,6 +436,7 @@ public class GameManager : MonoBehaviour
         levelCompletedPref.SetActive(false);
         ingameBall = 1;
         GameObject tempBall = (GameObject)Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
+        tempBall.name = "Ball";
         tempBall.GetComponent<BallScript>().ballInPlay = false;
         canPlay = true;
         PS.postScore(score);
@@ -445,6 +453,7 @@ public class GameManager : MonoBehaviour
             levelCompletedPref.SetActive(false);
             ingameBall = 1;
             GameObject tempBall = (GameObject)Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
+            tempBall.name = "Ball";
             tempBall.GetComponent<BallScript>().ballInPlay = false;
             GameObject buildPrefab = (GameObject)Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
             buildPrefab.transform.SetParent(pressa.transform, false);
