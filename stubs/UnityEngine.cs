@@ -252,7 +252,7 @@ namespace UnityEngine
     public static class Engine
     {
         public const float frameTime = 1 / 64f;
-        public static List<GameObject> objects = new List<GameObject>();
+        internal static List<GameObject> objects = new List<GameObject>();
         internal static List<GameObject> destroyed = new List<GameObject>();
         static int frameCount;
 
