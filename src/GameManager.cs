@@ -71,6 +71,7 @@ public class GameManager : MonoBehaviour
                     GameObject level = (GameObject)Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
                     level.transform.SetParent(pressa.transform, false);
                     sounds = GetComponent<SaveLoad>().sounds;
+                    music = GetComponent<SaveLoad>().music;
                     //carica i dati
                     this.loadedData = true;
                     // This counts every brick-tagged object in the scene after the level is built.
@@ -221,6 +222,8 @@ public class GameManager : MonoBehaviour
         // Respawn costs 50 money. With less than that it does nothing.
         if (money >= 50)
         {
+            //riduci i punti
+            this.money -= 50;
             SaveGame();
             GetComponent<SaveLoad>().LoadGameData();
             if (!endlessMode)
@@ -270,8 +273,6 @@ public class GameManager : MonoBehaviour
             this.life = 1;
             specialBall = false;
             canPlay = true;
-            //riduci i punti
-            this.money -= 50;
 
             EG.GoverPanel.SetActive(false);
         }

@@ -33,6 +33,7 @@ public class GameTests
         PlayerPrefs.SetInt("aa", 1);
         PlayerPrefs.SetFloat("money", 30);
         PlayerPrefs.SetInt("bonus1", 2);
+        PlayerPrefs.SetFloat("music", 0.8f);
         GameManager gm = Start();
         Assert.Equal(6, Found("brick").Length);
         Assert.Equal(6, gm.inGameBricks);
@@ -41,7 +42,7 @@ public class GameTests
         Transform level = gm.pressa.transform.GetChild(0);
         Assert.Equal("Level1(Clone)", level.name);
         Assert.Equal(-1, level.localPosition.y);
-        Assert.Equal(0.5f, gm.GetComponent<AudioSource>().volume);
+        Assert.Equal(0.8f, gm.GetComponent<AudioSource>().volume);
     }
 
     static float PressY(GameManager gm) => gm.pressa.transform.position.y;
