@@ -76,8 +76,8 @@ public class GameManager : MonoBehaviour
                     this.loadedData = true;
                     // This counts every brick-tagged object in the scene after the level is built.
                     // Reaching zero completes the level.
-                    GameObject[] pp = GameObject.FindGameObjectsWithTag("brick");
-                    inGameBricks = pp.Length;
+                    GameObject[] bricks = GameObject.FindGameObjectsWithTag("brick");
+                    inGameBricks = bricks.Length;
                 }
                 else
                 {
