@@ -68,7 +68,7 @@ public class GameManager : MonoBehaviour
                 money = GetComponent<SaveLoad>().money;
                 if (!endlessMode)
                 {
-                    GameObject level = (GameObject)Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
+                    GameObject level = Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
                     level.transform.SetParent(pressa.transform, false);
                     sounds = GetComponent<SaveLoad>().sounds;
                     music = GetComponent<SaveLoad>().music;
@@ -85,7 +85,7 @@ public class GameManager : MonoBehaviour
                     {
                         // This builds eight rows 0.3 apart, at local y -1, -1.3 and so on down to
                         // -3.1. With SetParent(…, false) these values become local to pressa.
-                        GameObject level = (GameObject)Instantiate(linePref, new Vector3(0, -1 - 0.3f * i, 0), Quaternion.identity);  //Carica il livello
+                        GameObject level = Instantiate(linePref, new Vector3(0, -1 - 0.3f * i, 0), Quaternion.identity);  //Carica il livello
                         level.transform.SetParent(pressa.transform, false);
                         // Renamed so the row does not keep the "(Clone)" suffix that Unity adds.
                         // The lookups above go by tag, not by name.
@@ -193,7 +193,7 @@ public class GameManager : MonoBehaviour
                 
             }
             // The free top slot at -1 is filled only after the existing rows have moved down.
-            GameObject level = (GameObject)Instantiate(linePref, new Vector3(0, -1, 0), Quaternion.identity);
+            GameObject level = Instantiate(linePref, new Vector3(0, -1, 0), Quaternion.identity);
             level.transform.SetParent(pressa.transform, false);
             level.name = "linePref";
             for (int j = 0; j < level.transform.childCount; j++)
@@ -241,7 +241,7 @@ public class GameManager : MonoBehaviour
                 }
                 for (int i = 0; i < 8; i++)
                 {
-                    GameObject level = (GameObject)Instantiate(linePref, new Vector3(0, -1 - 0.3f * i, 0), Quaternion.identity);  //Carica il livello
+                    GameObject level = Instantiate(linePref, new Vector3(0, -1 - 0.3f * i, 0), Quaternion.identity);  //Carica il livello
                     level.transform.SetParent(pressa.transform, false);
                     level.name = "linePref";
                     for (int j = 0; j < level.transform.childCount; j++)
@@ -264,7 +264,7 @@ public class GameManager : MonoBehaviour
             //attiva tutti gli oggetti e crea una palla iniziale
             levelCompletedPref.SetActive(false);
             ingameBall = 1;
-            GameObject tempBall = (GameObject)Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
+            GameObject tempBall = Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
             // The new ball is named "Ball" for doubleBall's Find, and starts not in play.
             tempBall.name = "Ball";
             tempBall.GetComponent<BallScript>().ballInPlay = false;
@@ -347,7 +347,7 @@ public class GameManager : MonoBehaviour
             for (int n = 0; n < GetComponent<SaveLoad>().bonusLevel[1] + 1; n++)
             {
                 GameObject copyBall = GameObject.Find("Ball");
-                GameObject thisBall = (GameObject)Instantiate(copyBall, copyBall.transform.position, Quaternion.identity);
+                GameObject thisBall = Instantiate(copyBall, copyBall.transform.position, Quaternion.identity);
                 thisBall.transform.name = "Ball";
                 thisBall.transform.parent = null;
                 thisBall.GetComponent<BallScript>().ballInPlay = true;
@@ -401,7 +401,7 @@ public class GameManager : MonoBehaviour
             {
                 Destroy(item);
             }
-            GameObject level = (GameObject)Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
+            GameObject level = Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
             level.transform.SetParent(pressa.transform, false);
             GameObject[] bricks = GameObject.FindGameObjectsWithTag("brick");
             inGameBricks = bricks.Length - oldBricks.Length;
@@ -415,7 +415,7 @@ public class GameManager : MonoBehaviour
             }
             for (int i = 0; i < 8; i++)
             {
-                GameObject level = (GameObject)Instantiate(linePref, new Vector3(0, -1 - 0.3f * i, 0), Quaternion.identity);  //Carica il livello
+                GameObject level = Instantiate(linePref, new Vector3(0, -1 - 0.3f * i, 0), Quaternion.identity);  //Carica il livello
                 level.transform.SetParent(pressa.transform, false);
                 level.name = "linePref";
                 for (int j = 0; j < level.transform.childCount; j++)
@@ -436,7 +436,7 @@ public class GameManager : MonoBehaviour
         specialBall = false;
         levelCompletedPref.SetActive(false);
         ingameBall = 1;
-        GameObject tempBall = (GameObject)Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
+        GameObject tempBall = Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
         tempBall.name = "Ball";
         tempBall.GetComponent<BallScript>().ballInPlay = false;
         canPlay = true;
@@ -453,10 +453,10 @@ public class GameManager : MonoBehaviour
             SaveGame();
             levelCompletedPref.SetActive(false);
             ingameBall = 1;
-            GameObject tempBall = (GameObject)Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
+            GameObject tempBall = Instantiate(ballPref, new Vector3(0f, -3.15f, 0), Quaternion.identity);
             tempBall.name = "Ball";
             tempBall.GetComponent<BallScript>().ballInPlay = false;
-            GameObject buildPrefab = (GameObject)Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
+            GameObject buildPrefab = Instantiate(levelsPrefabs[playLevel], new Vector3(0, -1, 0), Quaternion.identity);
             buildPrefab.transform.SetParent(pressa.transform, false);
             GameObject[] bricks = GameObject.FindGameObjectsWithTag("brick");
             inGameBricks = bricks.Length;

@@ -51,12 +51,12 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) => o is not null;
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            GameObject copy = Copy((GameObject)original, null);
+            GameObject copy = Copy(original as GameObject, null);
             copy.name = original.name + "(Clone)";
             copy.transform.position = position;
-            return copy;
+            return copy as T;
         }
 
         static GameObject Copy(GameObject original, Transform parent)
